@@ -5,8 +5,8 @@ var plugin = new GameObject().AddComponent<SimpleDepot.SimpleDepot>();
 
 var player = new GameObject().AddComponent<Player>();
 Player.m_localPlayer = player;
-var near = Chest(3, ("Wood", 40));
-var far = Chest(15, ("Stone", 10));
+var near = Chest(3, "Wood", 40);
+var far = Chest(15, "Stone", 10);
 Add(player.m_inventory, "Wood", 5, 0);
 Add(player.m_inventory, "Axe", 1, 1).m_equipped = true;
 Add(player.m_inventory, "Wood", 70, 1);
@@ -14,7 +14,6 @@ Add(player.m_inventory, "Stone", 20, 2);
 
 Input.m_keysDown.Add(KeyCode.N);
 player.SendMessage("Update");
-System.Console.WriteLine($"Message: {player.m_lastMessage}");
 Print("Player", player.m_inventory);
 Print("Near chest", near.m_inventory);
 Print("Far chest", far.m_inventory);
@@ -33,13 +32,13 @@ static ItemDrop.ItemData Add(Inventory inventory, string name, int stack, int y)
     return item;
 }
 
-static Container Chest(float x, (string name, int stack) item)
+static Container Chest(float x, string name, int stack)
 {
     var chest = new GameObject();
     chest.transform.position.x = x;
     chest.AddComponent<Collider>();
     var container = chest.AddComponent<Container>();
-    Add(container.m_inventory, item.name, item.stack, 0);
+    Add(container.m_inventory, name, stack, 0);
     return container;
 }
 
