@@ -30,12 +30,26 @@ public class Container : MonoBehaviour
     public Inventory m_inventory = new Inventory(5, 2);
     public long m_owner;
     public bool m_saved;
+    public bool m_inUse;
+    public ZNetView m_nview = new ZNetView();
 
     public Inventory GetInventory() => m_inventory;
+
+    public bool IsInUse() => m_inUse;
 
     private bool CheckAccess(long playerID) => m_owner == 0 || m_owner == playerID;
 
     private void Save() => m_saved = true;
+}
+
+public class ZNetView
+{
+    public static long m_sessionID;
+    public long m_owner;
+
+    public bool IsOwner() => m_owner == m_sessionID;
+
+    public void ClaimOwnership() => m_owner = m_sessionID;
 }
 
 public class Inventory

@@ -129,6 +129,7 @@ namespace SimpleDepot
             {
                 if (container == null) continue;
 
+                container.m_nview.ClaimOwnership();
                 var containerInventory = container.GetInventory();
                 if (containerInventory != null)
                 {
@@ -165,6 +166,7 @@ namespace SimpleDepot
                 if (!containerSet.Add(container)) continue;
                 if (container.GetInventory() == null) continue;
                 if (!ContainerCheckAccess(container, player.GetPlayerID())) continue;
+                if (container.IsInUse() && !container.m_nview.IsOwner()) continue;
 
                 list.Add(container);
             }
@@ -248,6 +250,7 @@ namespace SimpleDepot
 
             if (remainingToMove <= 0)
             {
+                playerItem.m_stack = 0;
                 playerInventory.RemoveItem(playerItem);
             }
             else

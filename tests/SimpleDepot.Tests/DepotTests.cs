@@ -49,6 +49,7 @@ public class DepotTests : IDisposable
     public void LoadAndQuickStack_TopsUpTheChestAndLeavesHotbarAndEquipped()
     {
         var chest = Chest(2, "Wood", 40);
+        chest.m_nview.m_owner = 9;
         var hotbar = Add(m_player.m_inventory, "Wood", 5, 0);
         var equipped = Add(m_player.m_inventory, "Wood", 6);
         equipped.m_equipped = true;
@@ -58,7 +59,7 @@ public class DepotTests : IDisposable
 
         Assert.Equal("50,20", Contents(chest.m_inventory));
         Assert.Equal(new[] { hotbar, equipped }, m_player.m_inventory.GetAllItems());
-        Assert.True(chest.m_saved);
+        Assert.True(chest.m_saved && chest.m_nview.IsOwner());
         Assert.Equal("Quick stacked 30 items", m_player.m_lastMessage);
     }
 
@@ -86,17 +87,20 @@ public class DepotTests : IDisposable
     }
 
     [Fact]
-    public void Chests_OutOfRangeLockedOrWithoutTheKindGetNothing()
+    public void Chests_OutOfRangeLockedOpenElsewhereOrWithoutTheKindGetNothing()
     {
         var far = Chest(12, "Wood", 10);
         var locked = Chest(2, "Wood", 10);
         locked.m_owner = 8;
+        var open = Chest(4, "Wood", 10);
+        open.m_inUse = true;
+        open.m_nview.m_owner = 9;
         var other = Chest(3, "Stone", 10);
         Add(m_player.m_inventory, "Wood", 5);
 
         m_player.SendMessage("Update");
 
-        Assert.Equal("10|10|10", string.Join("|", Contents(far.m_inventory), Contents(locked.m_inventory), Contents(other.m_inventory)));
+        Assert.Equal("10|10|10|10", string.Join("|", Contents(far.m_inventory), Contents(locked.m_inventory), Contents(open.m_inventory), Contents(other.m_inventory)));
         Assert.Equal("Nothing to quick stack", m_player.m_lastMessage);
 
         Physics.m_colliders.Remove(other.gameObject.GetComponent<Collider>());
@@ -110,11 +114,12 @@ public class DepotTests : IDisposable
     {
         var farther = Chest(8, "Wood", 10);
         var nearest = Chest(2, "Wood", 40, 1);
+        Add(m_player.m_inventory, "Wood", 5);
         Add(m_player.m_inventory, "Wood", 30);
 
         m_player.SendMessage("Update");
 
-        Assert.Equal("50|30", Contents(nearest.m_inventory) + "|" + Contents(farther.m_inventory));
+        Assert.Equal("50|35", Contents(nearest.m_inventory) + "|" + Contents(farther.m_inventory));
     }
 
     [Fact]
