@@ -236,11 +236,7 @@ namespace SimpleDepot
                 cloned.m_stack = stackChunk;
                 cloned.m_equipped = false;
 
-                bool success = containerInventory.AddItem(cloned);
-                if (!success)
-                {
-                    break;
-                }
+                if (!containerInventory.AddItem(cloned)) break;
 
                 remainingToMove -= stackChunk;
             }
